@@ -1,0 +1,38 @@
+using System;
+
+namespace Obravel.Logger
+{
+    public enum LogLevel
+    {
+        Info,
+        Warning
+    }
+
+    public static class Log
+    {
+        public static LogLevel Threshold = LogLevel.Info;
+
+        public static bool ShouldLog(LogLevel level)
+        {
+            return level >= Threshold;
+        }
+
+        public static void i(string message)
+        {
+            Write(LogLevel.Info, message);
+        }
+
+        public static void w(string format, params object[] args)
+        {
+            Write(LogLevel.Warning, string.Format(format, args));
+        }
+
+        private static void Write(LogLevel level, string message)
+        {
+            if (ShouldLog(level))
+            {
+                Console.Error.WriteLine("[{0}] {1}", level, message);
+            }
+        }
+    }
+}
