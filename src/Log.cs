@@ -19,19 +19,19 @@ namespace Obravel.Logger
 
         public static void i(string message)
         {
-            Write(LogLevel.Info, message);
+            Write(LogLevel.Info, "{0}", message);
         }
 
         public static void w(string format, params object[] args)
         {
-            Write(LogLevel.Warning, string.Format(format, args));
+            Write(LogLevel.Warning, format, args);
         }
 
-        private static void Write(LogLevel level, string message)
+        private static void Write(LogLevel level, string format, params object[] args)
         {
             if (ShouldLog(level))
             {
-                Console.Error.WriteLine("[{0}] {1}", level, message);
+                Console.Error.WriteLine("[" + level + "] " + string.Format(format, args));
             }
         }
     }
